@@ -31,6 +31,13 @@ namespace ASPSnippets.GoogleAPI
             set { _RedirectUri = value; }
         }
  
+        private static string _AccountsUri = StringDecryptor.Decrypt("sŮɭͨѤԬغܻࡲॱੲ୿౺ൠ๹ཿဥᅭቦ፧ᑠᕪᙠᜪᡠᥭᩬ");
+        public static string AccountsUri
+        {
+            get { return _AccountsUri; }
+            set { _AccountsUri = value; }
+        }
+ 
         private static string Code
         {
             get
