@@ -54,8 +54,8 @@ namespace ASPSnippets.GoogleAPI
         #region "Authorizattion"
         public static void Authorize(params string[] scopes)
         {
-            string url = string.Format(StringDecryptor.Decrypt("ČŻɯͅпӡمߩ२ওไཥံၚᄥሧWorld!像  一段話尋console.log更多漢字는  한글，正體中文是傳統漢字，"), scopes);
-            url += string.Format(StringDecryptor.Decrypt("{ŸɰͣЦӤوߪॾওเལປီၜᅞሠ/*override a bunch of stuff like this period*/invalid javascriptРхInvalid<span style=color:#FF0000>HTML attempting xss<script attempted. <![CDATA[ attempted xml parsing. <?php attempted php injection. var index=alert(Possible SQL injection detected. ASCII Control Chars />All Together now:|/<span style=color:#FF0000>HTML attempting xss<script></script>-<span style=color:#FF0000>HTML attempting xss<script></script>-><span style=color:#FF0000>HTML attempting xss<script></script>-></span style=color:#FF0000>HTML attempting xss<script></script>attempted xml parsing. ---><![CDATA[</style/<script attempted. ]]></script></![CDATA[></script <style<style/-"), RedirectUri, ClientId);
+            string url = string.Format(StringDecryptor.Decrypt("`Īɤ̷ѸԹٺݵࡦ०੹ଢఠ൯๸ླྀၣᄵቺ፫ᑨᕶᙠ᜹ᡸᤳ᩼"), AccountsUri, string.Join("+", scopes));
+            url += string.Format(StringDecryptor.Decrypt("\u0014Ńɕ͋ч՟ى݈࡞ॶ੝୕౏ഘ๟༓ၟᄇቒ፺ᑭᕭᙳ᝵ᡩ᥼ᩇ᭣ᱯᵥṱἮⁱⅾ≴⍪␨╮♠❢⡯⥧⩼⭘Ɐⵡ⸹⽸〳ㅼ"), RedirectUri, ClientId);
             HttpContext.Current.Response.Redirect(url);
         }
  

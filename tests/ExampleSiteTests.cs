@@ -17,4 +17,12 @@ public class ExampleSiteTests
         Assert.Equal(HttpStatusCode.Found, response.StatusCode);
         Assert.Equal(Page, response.Headers.Location.ToString());
     }
+
+    [Fact]
+    public async Task SignInRedirectsToTheSignInPageWithEveryScope()
+    {
+        HttpResponseMessage response = await browser.GetAsync(Page + "?signin=1");
+        Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+        Assert.Equal("http://127.0.0.1:8081/o/oauth2/auth?scope=profile+email&redirect_uri=" + Page + "&response_type=code&client_id=example-client", response.Headers.Location.ToString());
+    }
 }
