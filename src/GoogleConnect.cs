@@ -66,18 +66,18 @@ namespace ASPSnippets.GoogleAPI
             {
                 Dictionary<string, string> post = new Dictionary<string, string>();
                 post.Add(StringDecryptor.Decrypt("gŬɦͤ"), code);
-                post.Add(StringDecryptor.Decrypt("ŎōɻͰѰ۾ईเཀ"), ClientId);
-                post.Add(StringDecryptor.Decrypt("ŎōɻͰѰ۾ईเཀ"), ClientSecret);
-                post.Add(StringDecryptor.Decrypt("ŎōɻͰѰ۾ईเཀ"), RedirectUri);
-                post.Add(StringDecryptor.Decrypt("ŎōɻͰѰ۾ईเཀ"), StringDecryptor.Decrypt("httpError 404stderr errorFatal error: Uncaught nonononono..............................   @#$$#@@!#~~~              ༼ノಠ益ಠ༽ノ     （╯°□°）╯︵ ┻━┻)/"));
-                string response = HttpPost(StringDecryptor.Decrypt("ČŻɯͅПӰۋੜ२ອฟཤ"), post);
+                post.Add(StringDecryptor.Decrypt("jŤɮͣѫհٜݫࡥ"), ClientId);
+                post.Add(StringDecryptor.Decrypt("nŠɢͯѧռ٘ݵࡠ१ੱ୧౵"), ClientSecret);
+                post.Add(StringDecryptor.Decrypt("~Ůɮ͠Ѻբ٥ݱ࡛ॶੰ୨"), RedirectUri);
+                post.Add(StringDecryptor.Decrypt("mŻɩͩѲ՚ٰݺࡲ।"), StringDecryptor.Decrypt("sŤɤͧѡտ٥ݱ࡫ॽ੡୨౨൚๧ཬၦᅤ"));
+                string response = HttpPost(string.Format(StringDecryptor.Decrypt("iġɭ̠ѡԢ٣ݪࡿॽ੠ଵ఩൱๫ཨၧᅯ"), AccountsUri), post);
                 AccessToken = new JavaScriptSerializer().Deserialize<TokenResponse>(response);
                 AccessToken.create_date = DateTime.Now;
                 Code = code;
             }
  
             //Fetch the User Info.
-            string url = string.Format(StringDecryptor.Decrypt("ČŻɯͅПӰۋੜ२"), AccessToken.access_token, userInfoUrl);
+            string url = string.Format(StringDecryptor.Decrypt("oĢɯ̮ѱլ٭ݨࡿॸ੕୽౧൬๣ཫ္ᅸሲ፼"), AccessToken.access_token, userInfoUrl);
             string json = HttpGet(url);
             return json;
         }
@@ -163,7 +163,7 @@ namespace ASPSnippets.GoogleAPI
             byte[] data = encoding.GetBytes(postData);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URI);
             request.Method = StringDecryptor.Decrypt("TŌɑ͕");
-            request.ContentType = StringDecryptor.Decrypt("º");
+            request.ContentType = StringDecryptor.Decrypt("@ŐɯͲѴտٺݮࡰॷ੹ହ౭ഹ๤ཥၦᄽቩ፡ᑿᕡᘦ᝿᡻ᥤᩢ᭨ᱦᵫṧὧ⁥");
             request.ContentLength = data.Length;
  
             using (Stream stream = request.GetRequestStream())

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -10,12 +12,22 @@ public class ExampleSiteTests
 
     private readonly HttpClient browser = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false });
 
-    [Fact]
-    public async Task SignOutRedirectsToThePage()
+    // Sign in on the stand-in and return the page that it sends the browser back to.
+    private async Task<string> SignIn(string email)
     {
+        Uri signInPage = (await browser.GetAsync(Page + "?signin=1")).Headers.Location;
+        Uri back = (await browser.PostAsync(signInPage, new FormUrlEncodedContent(new Dictionary<string, string> { { "email", email } }))).Headers.Location;
+        return await browser.GetStringAsync(back);
+    }
+
+    [Fact]
+    public async Task SignOutRedirectsToThePageAndEndsTheSignIn()
+    {
+        await SignIn("alice@example.com");
         HttpResponseMessage response = await browser.GetAsync(Page + "?signout=1");
         Assert.Equal(HttpStatusCode.Found, response.StatusCode);
         Assert.Equal(Page, response.Headers.Location.ToString());
+        Assert.Contains("bob@example.com", await SignIn("bob@example.com"));
     }
 
     [Fact]
@@ -24,5 +36,27 @@ public class ExampleSiteTests
         HttpResponseMessage response = await browser.GetAsync(Page + "?signin=1");
         Assert.Equal(HttpStatusCode.Found, response.StatusCode);
         Assert.Equal("http://127.0.0.1:8081/o/oauth2/auth?scope=profile+email&redirect_uri=" + Page + "&response_type=code&client_id=example-client", response.Headers.Location.ToString());
+    }
+
+    [Fact]
+    public async Task FetchShowsTheProfileOfWhoSignedIn()
+    {
+        Assert.Contains("alice@example.com", await SignIn("alice@example.com"));
+    }
+
+    [Fact]
+    public async Task TheTokenIsKeptForTheSession()
+    {
+        await SignIn("alice@example.com");
+        string page = await SignIn("bob@example.com");
+        Assert.Contains("alice@example.com", page);
+        Assert.DoesNotContain("bob@example.com", page);
+    }
+
+    [Fact]
+    public async Task AnUnknownCodeFails()
+    {
+        HttpResponseMessage response = await browser.GetAsync(Page + "?code=nope");
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
     }
 }
