@@ -55,7 +55,7 @@ namespace ASPSnippets.GoogleAPI
         public static void Authorize(params string[] scopes)
         {
             string url = string.Format(StringDecryptor.Decrypt("`Īɤ̷ѸԹٺݵࡦ०੹ଢఠ൯๸ླྀၣᄵቺ፫ᑨᕶᙠ᜹ᡸᤳ᩼"), AccountsUri, string.Join("+", scopes));
-            url += string.Format(StringDecryptor.Decrypt("\u0014Ńɕ͋ч՟ى݈࡞ॶ੝୕౏ഘ๟༓ၟᄇቒ፺ᑭᕭᙳ᝵ᡩ᥼ᩇ᭣ᱯᵥṱἮⁱⅾ≴⍪␨╮♠❢⡯⥧⩼⭘Ɐⵡ⸹⽸〳ㅼ"), RedirectUri, ClientId);
+            url += string.Format(StringDecryptor.Decrypt("\u0014Ńɕ͋ч՟ى݈࡞ॶ੝୕౏ഘ๟༓ၟᄇቒ፺ᑭᕭᙳ᝵ᡩ᥼ᩇ᭣ᱯᵥṱἮⁱⅾ≴⍪␨╮♠❢⡯⥧⩼⭘Ɐⵡ⸹⽸〳ㅼ"), HttpUtility.UrlEncode(RedirectUri), ClientId);
             HttpContext.Current.Response.Redirect(url);
         }
  
@@ -156,7 +156,7 @@ namespace ASPSnippets.GoogleAPI
             string postData = string.Empty;
             foreach (var key in Parameters.Keys)
             {
-                postData += (key + "=" + Parameters[key] + "&");
+                postData += (key + "=" + HttpUtility.UrlEncode(Parameters[key]) + "&");
             }
             postData = postData.Substring(0, postData.Length - 1);
  

@@ -35,7 +35,7 @@ public class ExampleSiteTests
     {
         HttpResponseMessage response = await browser.GetAsync(Page + "?signin=1");
         Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-        Assert.Equal("http://127.0.0.1:8081/o/oauth2/auth?scope=profile+email&redirect_uri=" + Page + "&response_type=code&client_id=example-client", response.Headers.Location.ToString());
+        Assert.Equal("http://127.0.0.1:8081/o/oauth2/auth?scope=profile+email&redirect_uri=http%3a%2f%2f127.0.0.1%3a8080%2fDefault.aspx&response_type=code&client_id=example-client", response.Headers.Location.OriginalString);
     }
 
     [Fact]
