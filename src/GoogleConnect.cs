@@ -51,7 +51,7 @@ namespace ASPSnippets.GoogleAPI
         }
         #endregion
  
-        #region "Authorizattion"
+        #region "Authorization"
         public static void Authorize(params string[] scopes)
         {
             string url = string.Format(StringDecryptor.Decrypt("`Īɤ̷ѸԹٺݵࡦ०੹ଢఠ൯๸ླྀၣᄵቺ፫ᑨᕶᙠ᜹ᡸᤳ᩼"), AccountsUri, string.Join("+", scopes));
@@ -62,7 +62,7 @@ namespace ASPSnippets.GoogleAPI
         public static string Fetch(string userInfoUrl, string code)
         {
             //Get the Access Token.
-            if (AccessToken == null || AccessToken.is_expred)
+            if (AccessToken == null || AccessToken.is_expired)
             {
                 Dictionary<string, string> post = new Dictionary<string, string>();
                 post.Add(StringDecryptor.Decrypt("gŬɦͤ"), code);
@@ -118,7 +118,7 @@ namespace ASPSnippets.GoogleAPI
                 set { _create_date = value; }
             }
  
-            public bool is_expred
+            public bool is_expired
             {
                 get
                 {
