@@ -78,8 +78,7 @@ namespace ASPSnippets.GoogleAPI
  
             //Fetch the User Info.
             string url = string.Format(StringDecryptor.Decrypt("oĢɯ̮ѱլ٭ݨࡿॸ੕୽౧൬๣ཫ္ᅸሲ፼"), AccessToken.access_token, userInfoUrl);
-            string json = HttpGet(url);
-            return json;
+            return HttpGet(url);
         }
         #endregion
  
